@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AppGruas.Code.Controls.PdfWebView
+{
+    public class PdfWebView : WebView
+    {
+    }
+}
