@@ -1,4 +1,3 @@
-using AppGruas.GlobalModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

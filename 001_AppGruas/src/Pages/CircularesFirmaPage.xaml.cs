@@ -1,6 +1,5 @@
 using AppGruas.Code.Controls.MyWebView;
 using AppGruas.Code.Utils;
-using AppGruas.Modelos;
 using AppGruas.ViewModels;
 using AppGruas.Code.Services;
 using Acr.UserDialogs;
@@ -13,7 +12,6 @@ using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.IO;
-using AppGruas.Code.Std;
 
 namespace AppGruas.Pages
 {

@@ -1,5 +1,3 @@
-using AppGruas.Common;
-using AppGruas.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

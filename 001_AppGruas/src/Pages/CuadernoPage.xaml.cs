@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using AppGruas.Models;
-using AppGruas.Services;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using AppGruas.BridgesClasses;
 using AppGruas.Code.Utils;
 using AppGruas.ViewModels;
 using System;

@@ -1,5 +1,4 @@
 using AppGruas.Models;
-using AppGruas.Models.Others;
 using CommunityToolkit.Mvvm.Input;
 using Xamarin.Forms;
 using AppGruas.Code.Utils;

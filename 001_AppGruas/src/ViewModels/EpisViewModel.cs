@@ -1,7 +1,6 @@
 using AppGruas.Code.Utils;
 using AppGruas.Models;
 using AppGruas.Models.Items;
-using AppGruas.Views;
 using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;

@@ -543,7 +543,7 @@ namespace AppGruas.ViewModels
                 UserDialogs.Instance.ShowLoading("Espere...");
                 DisableButtonsMethod();
 
-                BridgeVideoCheck.VideoCheckActive dataResponse = await App.BRIDGE_VIDEO_CHECK.GetActive();
+                VideoCheckVehiculo dataResponse = await App.BRIDGE_VIDEO_CHECK.GetActive();
                 if (dataResponse != null)
                 {
                     GlobalViewModel.GetInstance().VideoCheckVM = new VideoCheckViewModel();

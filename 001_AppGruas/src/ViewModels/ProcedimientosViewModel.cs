@@ -1,7 +1,5 @@
-using AppGruas.Code.DataBase.Recursos;
 using AppGruas.Code.Utils;
 using AppGruas.Models;
-using AppGruas.Models.BridgeController;
 using AppGruas.Models.Items;
 using CommunityToolkit.Mvvm.Input;
 using System;

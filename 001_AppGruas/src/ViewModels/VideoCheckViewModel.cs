@@ -2,7 +2,6 @@ using AppGruas.Code.Interfaces;
 using AppGruas.Code.Utils;
 using AppGruas.Code.Utils.S3;
 using AppGruas.Models;
-using AppGruas.Pages.VideoCheck;
 using Acr.UserDialogs;
 using Amazon.S3.Transfer;
 using Plugin.Media;

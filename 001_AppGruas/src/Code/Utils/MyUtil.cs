@@ -33,7 +33,7 @@ namespace AppGruas.Code.Utils
             return VersionTracking.CurrentBuild + "." + VersionTracking.CurrentVersion;
         }
 
-        public static async Task SaveLogAsyncV2(string errorLog, string message, bool canContinue)
+        public static async Task SaveLogAsyncV2(string errorLog, string message, bool canContinue = false)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace AppGruas.Code.Utils
             }            
         }
 
-        public static async Task ShowErrorAsyncV2(string message, bool canContinue)
+        public static async Task ShowErrorAsyncV2(string message, bool canContinue = false)
         {
             if (!string.IsNullOrEmpty(message))
             {
