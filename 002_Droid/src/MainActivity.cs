@@ -1,0 +1,19 @@
+using Acr.UserDialogs;
+using Android.App;
+using Android.OS;
+
+namespace AppGruas.Droid
+{
+    [Activity(Label = "AppGruas", MainLauncher = true)]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            UserDialogs.Init(this);
+            LoadApplication(new App());
+        }
+    }
+}
