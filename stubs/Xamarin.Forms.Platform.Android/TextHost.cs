@@ -148,6 +148,10 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             switch (element)
             {
+                case RadioButton radio:
+                    string content = radio.Content is View shown ? string.Join(" | ", Texts(shown)) : radio.Content?.ToString();
+                    Number(radio, $"Radio {(radio.IsChecked ? "(x)" : "( )")} {content}");
+                    return;
                 case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     Number(view, "Tap " + string.Join(" | ", Texts(view)));
                     return;
@@ -174,10 +178,6 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 case Switch toggle:
                     Number(toggle, "Switch " + (toggle.IsToggled ? "on" : "off"));
-                    return;
-                case RadioButton radio:
-                    string content = radio.Content is View shown ? string.Join(" | ", Texts(shown)) : radio.Content?.ToString();
-                    Number(radio, $"Radio {(radio.IsChecked ? "(x)" : "( )")} {content}");
                     return;
                 case SignaturePadView pad:
                     Number(pad, $"Pad {pad.Strokes.Count()} strokes");
@@ -261,6 +261,9 @@ namespace Xamarin.Forms.Platform.Android
             }
             switch (words[0], target)
             {
+                case ("tap", RadioButton radio):
+                    radio.IsChecked = true;
+                    break;
                 case ("tap", View view) when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                         tap.SendTapped(view);
@@ -270,9 +273,6 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case ("tap", Switch toggle):
                     toggle.IsToggled = !toggle.IsToggled;
-                    break;
-                case ("tap", RadioButton radio):
-                    radio.IsChecked = true;
                     break;
                 case ("type", InputView input):
                     input.Text = words.Length > 2 ? words[2] : string.Empty;
