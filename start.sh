@@ -8,7 +8,9 @@ API_PORT=${API_PORT:-5080}
 S3_PORT=${S3_PORT:-4569}
 
 [ -d stubs/node_modules ] || (cd stubs && npm ci --no-audit --no-fund --loglevel=error)
-dotnet build AppGruas.slnx -nologo -v q -clp:ErrorsOnly
+build=$(mktemp)
+dotnet build AppGruas.slnx -nologo -v q >"$build" || { cat "$build"; exit 1; }
+rm -f "$build"
 
 # The AWS SDK's own settings point the app and the API at s3rver, with s3rver's keys.
 export AWS_ENDPOINT_URL_S3="http://127.0.0.1:$S3_PORT" AWS_ACCESS_KEY_ID=S3RVER AWS_SECRET_ACCESS_KEY=S3RVER
