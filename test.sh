@@ -10,5 +10,7 @@ data=$(mktemp -d)
 node stubs/s3.js "$port" "$data" >/dev/null &
 trap 'kill $! 2>/dev/null; rm -rf "$data"' EXIT
 until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.2; done
+# The tests' users' homes and seed variants go in $data too, and go with it.
+export TMPDIR="$data/tmp" && mkdir "$TMPDIR"
 export AWS_ENDPOINT_URL_S3="http://127.0.0.1:$port" AWS_ACCESS_KEY_ID=S3RVER AWS_SECRET_ACCESS_KEY=S3RVER
 dotnet test AppGruas.slnx "$@"
