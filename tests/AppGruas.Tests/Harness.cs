@@ -19,6 +19,22 @@ static class Repo
 
     static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "AppGruas.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/'))!);
 
+    /// <summary>
+    /// Waits, holding the lock on <paramref name="gate"/>, until the condition holds; false when it
+    /// still does not after that many seconds. Writers pulse the gate.
+    /// </summary>
+    public static bool WaitUntil(object gate, Func<bool> condition, int seconds)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            TimeSpan left = deadline - DateTime.UtcNow;
+            if (left <= TimeSpan.Zero || !Monitor.Wait(gate, left) && !condition())
+                return false;
+        }
+        return true;
+    }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -63,12 +79,8 @@ sealed class Api : IDisposable
     /// <summary>Waits a little for a line the API prints as it handles a call.</summary>
     public bool Printed(string text)
     {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(30);
         lock (output)
-            while (!output.ToString().Contains(text))
-                if (!Monitor.Wait(output, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
-                    return false;
-        return true;
+            return Repo.WaitUntil(output, () => output.ToString().Contains(text), 30);
     }
 
     /// <summary>A call made by someone else than the phone, logged in as the given user.</summary>
@@ -165,12 +177,10 @@ sealed class Phone : IDisposable
 
     void Wait()
     {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(90);
         lock (buffer)
         {
-            while (!ended && !buffer.ToString().EndsWith("> "))
-                if (!Monitor.Wait(buffer, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
-                    throw new XunitException("The app did not come back:\n" + transcript + buffer);
+            if (!Repo.WaitUntil(buffer, () => ended || buffer.ToString().EndsWith("> "), 90))
+                throw new XunitException("The app did not come back:\n" + transcript + buffer);
             Screen = buffer.ToString();
             transcript.Append(Screen);
         }
