@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -184,11 +185,13 @@ public class JobTests
         using var phone = Phone.LoggedIn(api).Tap("VIDEO REVISIÓN");
         Assert.True(api.Printed("PUT video-check-vehiculo/v2/update id=1"), api.Output);
         Assert.DoesNotContain("SOLICITAR APROBACIÓN", phone.Screen);
-        foreach (string video in new[] { "RUEDAS", "NIVELES", "EXTERIOR", "INTERIOR", "HERRAMIENTAS", "CABESTRANTE" })
+        string[] videos = { "RUEDAS", "NIVELES", "EXTERIOR", "INTERIOR", "HERRAMIENTAS", "CABESTRANTE" };
+        byte[][] recorded = videos.Select((video, i) => RandomNumberGenerator.GetBytes(100_000 * (i + 1))).ToArray();
+        for (int i = 0; i < videos.Length; i++)
         {
-            string file = Path.Combine(phone.Home, video + ".mp4");
-            File.WriteAllText(file, video);
-            phone.Tap(video).Reply(file);
+            string file = Path.Combine(phone.Home, videos[i] + ".mp4");
+            File.WriteAllBytes(file, recorded[i]);
+            phone.Tap(videos[i]).Reply(file);
         }
 
         phone.Tap("SOLICITAR APROBACIÓN").Answer("Sí").Answer("Aceptar");
@@ -196,9 +199,10 @@ public class JobTests
         phone.Answer("Aceptar");
 
         Assert.DoesNotContain("VIDEO REVISIÓN", phone.Screen);
-        string prefix = $"desa/{DateTime.Now:yyyy}/video-check/vehiculos/{DateTime.Now:MM}/{DateTime.Now:dd}/00000001/";
-        string listing = await new HttpClient().GetStringAsync($"{Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3")}/app-storage-example?prefix={prefix}");
-        Assert.Equal(6, Regex.Matches(listing, "<Key>").Count);
+        string folder = $"{Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3")}/app-storage-example/desa/{DateTime.Now:yyyy}/video-check/vehiculos/{DateTime.Now:MM}/{DateTime.Now:dd}/00000001/";
+        using var s3 = new HttpClient();
+        for (int i = 0; i < videos.Length; i++)
+            Assert.Equal(recorded[i], await s3.GetByteArrayAsync($"{folder}video_00000001_00000001_{DateTime.Now:yyyyMMdd}_0{i + 1}.mp4"));
     }
 
     [Fact]
