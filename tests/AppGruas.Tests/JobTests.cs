@@ -186,7 +186,7 @@ public class JobTests
         Assert.True(api.Printed("PUT video-check-vehiculo/v2/update id=1"), api.Output);
         Assert.DoesNotContain("SOLICITAR APROBACIÓN", phone.Screen);
         string[] videos = { "RUEDAS", "NIVELES", "EXTERIOR", "INTERIOR", "HERRAMIENTAS", "CABESTRANTE" };
-        byte[][] recorded = videos.Select((video, i) => RandomNumberGenerator.GetBytes(100_000 * (i + 1))).ToArray();
+        byte[][] recorded = videos.Select((_, i) => RandomNumberGenerator.GetBytes(100_000 * (i + 1))).ToArray();
         for (int i = 0; i < videos.Length; i++)
         {
             string file = Path.Combine(phone.Home, videos[i] + ".mp4");
