@@ -46,8 +46,8 @@ namespace AppGruas.Pages
                 imageFirma.CopyTo(ms);
 
                 App.BRIDGE_AVERIAS.Averia.Firma_con = ms.ToArray();
-                App.BRIDGE_AVERIAS.Averia.Fecha_entrega = DateTime.Now.ToString("dd/MM/yyyy");
-                App.BRIDGE_AVERIAS.Averia.Hora_entrega = DateTime.Now.ToString("HH:mm:ss");
+                App.BRIDGE_AVERIAS.Averia.Fecha_entrega = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                App.BRIDGE_AVERIAS.Averia.Hora_entrega = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 App.BRIDGE_AVERIAS.Averia.Estado = "4";
 
                 // The job is finalized before the list reload so the reloaded list shows its new

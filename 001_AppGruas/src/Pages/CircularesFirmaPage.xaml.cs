@@ -50,8 +50,8 @@ namespace AppGruas.Pages
 
                 App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Firma = ms.ToArray();
                 // Date and time are stored as separate strings: day-first date and 24-hour time.
-                App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Fecha_firma = DateTime.Now.ToString("dd/MM/yyyy");
-                App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Hora_firma = DateTime.Now.ToString("HH:mm:ss");
+                App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Fecha_firma = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Hora_firma = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 App.BRIDGE_CIRCULARES.LegalesCircularEnvioSelected.Firmado = 1;
 
                 // This must finish before the list reloads, so the list shows Firmado = 1.

@@ -46,7 +46,7 @@ namespace AppGruas.Pages
 
 				App.BRIDGE_CUADERNO.CuadernoIncidencia.Firma = ms.ToArray();
 				//Nueva fecha para no permitir modificar la incidencia del cuaderno digital, hasta el cambio de día
-				App.BRIDGE_CUADERNO.CuadernoIncidencia.Fecha = DateTime.Now.ToString("dd/MM/yyyy"); 
+				App.BRIDGE_CUADERNO.CuadernoIncidencia.Fecha = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture); 
 				App.BRIDGE_CUADERNO.CuadernoIncidencia.UltimoPaso = App.BRIDGE_CUADERNO.CuadernoIncidencia.Paso; //Se guardará el último paso para salir de la firma sin hacer nada
                 App.BRIDGE_CUADERNO.CuadernoIncidencia.AvisoFirma = 0;
                 App.BRIDGE_CUADERNO.CuadernoIncidencia.Paso = 99;

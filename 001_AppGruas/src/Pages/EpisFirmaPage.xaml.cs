@@ -40,7 +40,7 @@ namespace AppGruas.Pages
                 Byte[] bytes = memorayStream.ToArray();
                 App.BRIDGE_EPIS.EpiEntrega.Firma = bytes;
                 // The date is stored as text with zero-padded day and month, without a time part.
-                App.BRIDGE_EPIS.EpiEntrega.Fecha_firma = DateTime.Now.ToString("dd/MM/yyyy");
+                App.BRIDGE_EPIS.EpiEntrega.Fecha_firma = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 App.BRIDGE_EPIS.EpiEntrega.Estado = "3";
                 await App.BRIDGE_EPIS.Update();
                 // The list is reloaded only after Update has completed.

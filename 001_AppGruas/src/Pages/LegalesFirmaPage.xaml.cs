@@ -55,8 +55,8 @@ namespace AppGruas.Pages
                 // Date and time are stored as separate fixed-format strings, e.g. "05/03/2024" and
                 // "14:07:09"; DateTime.Now is read twice, so both can differ across a second
                 // boundary.
-                App.BRIDGE_LEGALES_FIRMA.LegalesRiesgoFirma.Fecha_Firma = DateTime.Now.ToString("dd/MM/yyyy");
-                App.BRIDGE_LEGALES_FIRMA.LegalesRiesgoFirma.Hora_Firma = DateTime.Now.ToString("HH:mm:ss");
+                App.BRIDGE_LEGALES_FIRMA.LegalesRiesgoFirma.Fecha_Firma = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                App.BRIDGE_LEGALES_FIRMA.LegalesRiesgoFirma.Hora_Firma = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 App.BRIDGE_LEGALES_FIRMA.LegalesRiesgoFirma.Firma_con = ms.ToArray();
                 await App.BRIDGE_LEGALES_FIRMA.Insert();
                 // Cleared only after Insert completes; if Insert throws, the flag stays set and

@@ -197,8 +197,8 @@ namespace AppGruas.ViewModels
                 App.BRIDGE_AVERIAS.Averia.Id_veh = App.VehiculoLogadoV2.Id;
                 // Relies on the picker items and the category list sharing the same order.
                 App.BRIDGE_AVERIAS.Averia.Id_cat = App.BRIDGE_AVERIAS.ListaGlobalAveriaCategoria[CategoriaSelectedIndex_Bind].Id;
-                App.BRIDGE_AVERIAS.Averia.Fecha_entrada = DateTime.Now.ToString("dd/MM/yyyy");
-                App.BRIDGE_AVERIAS.Averia.Hora_entrada = DateTime.Now.ToString("HH:mm:ss");
+                App.BRIDGE_AVERIAS.Averia.Fecha_entrada = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                App.BRIDGE_AVERIAS.Averia.Hora_entrada = DateTime.Now.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 // The description is stored upper-cased. Estado "1" is the state a new breakdown
                 // is saved with.
                 App.BRIDGE_AVERIAS.Averia.Averia_descripcion = AveriaDescripcionText_Bind.ToUpper();

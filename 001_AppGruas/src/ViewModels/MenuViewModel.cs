@@ -451,7 +451,7 @@ namespace AppGruas.ViewModels
                     if (intentos >= 3)
                     {
                         DateTime fechaBloqueo = DateTime.Now.AddMinutes(15);
-                        Preferences.Set("login-locked-until", fechaBloqueo.ToString("dd/MM/yyyy HH:mm:ss"));
+                        Preferences.Set("login-locked-until", fechaBloqueo.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         await MyUtil.ShowErrorAsyncV2("Este terminal se ha bloqueado por sobrepasar el número máximo de intentos al introducir las credenciales.");
                     } 
                     else

@@ -739,9 +739,9 @@ namespace AppGruas.ViewModels
                         await MyUtil.SaveLogAsyncV2(MethodBase.GetCurrentMethod().DeclaringType.FullName + " -> " + MethodBase.GetCurrentMethod().Name, "Error. No se han podido subir todos los vídeos", true);
                         return;
                     }
-                    // The end date uses the device's current culture for the format, while the
-                    // start date is parsed with the invariant culture.
-                    string fecha = DateTime.Now.ToString("dd/MM/yyyy");
+                    // The end date is written with the invariant culture, as the start date is
+                    // parsed, so both keep the slashes whatever the device's culture.
+                    string fecha = DateTime.Now.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                     // Step 3 and the cleared comment are saved only after the object count passes.
                     App.BRIDGE_VIDEO_CHECK.VideoCheck.Paso = 3;
                     App.BRIDGE_VIDEO_CHECK.VideoCheck.Fecha_fin = fecha;

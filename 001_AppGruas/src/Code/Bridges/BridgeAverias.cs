@@ -114,8 +114,8 @@ namespace AppGruas.Code.Bridges
                 request.OrderBy = "ID DESC";
                 // Both bounds are the same device-local day, so only today's entries match. The
                 // '/' in the format is replaced by the current culture's date separator.
-                request.Fecha_entrada1 = DateTime.Now.ToString("dd/MM/yyyy");
-                request.Fecha_entrada2 = DateTime.Now.ToString("dd/MM/yyyy");
+                request.Fecha_entrada1 = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                request.Fecha_entrada2 = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                 resp = await App.Get_LISTA_POST_V2<AveriaV2>("averia/v2/list", request);
             }

@@ -97,7 +97,7 @@ namespace AppGruas.Code.Bridges
             var resp = false;
             try
             {
-                var hoy = DateTime.Now.ToString("dd/MM/yyyy");
+                var hoy = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                 var response = await App.apiservice.GetObjV2<LegalesRiesgoFirmaV2>("legales-riesgo-firma/v2/last?id=" + App.BRIDGE_LOGIN.loginResponse.UsuarioV2.Id);
                 if (response.IsSuccess)
@@ -142,7 +142,7 @@ namespace AppGruas.Code.Bridges
         {
             try
             {
-                var hoy = DateTime.Now.ToString("dd/MM/yyyy");
+                var hoy = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 IsNecesaryToSign = await NeedSigned();
 
                 if (IsNecesaryToSign)

@@ -92,7 +92,7 @@ namespace AppGruas.Code.Bridges
 
                         //Aún no se ha iniciado la aplicación. E decir, no se ha seleccionado previamente la opción 'Iniciar'
                         VideoCheck.Paso = 2;
-                        VideoCheck.Fecha_inicio = DateTime.Now.ToString("dd/MM/yyyy");
+                        VideoCheck.Fecha_inicio = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         await Update();
                     }
                     else if (App.BRIDGE_VIDEO_CHECK.VideoCheck.Paso == 4)
