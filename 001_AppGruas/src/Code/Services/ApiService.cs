@@ -28,7 +28,7 @@ namespace AppGruas.Code.Services
                 if (response.IsSuccessStatusCode)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    lr = JsonConvert.DeserializeObject<LoginResponseV2>(result);
+                    lr = JsonConvert.DeserializeObject<LoginResponseV2>(result) ?? lr;
                     lr.IsOk = (lr != null && !String.IsNullOrEmpty(lr.Token));
                 }
             }
@@ -44,7 +44,7 @@ namespace AppGruas.Code.Services
             ResponseV2 respGetObjV2 = await GetObjV2<bool>("miscelanea/v2/version-check?application=APP&version=" + MyUtil.GetVersion());
             if (!respGetObjV2.IsSuccess)
                 await Code.Utils.MyUtil.SaveLogAsyncV2($"{System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName} -> {System.Reflection.MethodBase.GetCurrentMethod().Name}" + $"\nResponse: {respGetObjV2.Message}", $"Se ha producido un error al comprobar la versión", false);
-            return (bool)respGetObjV2.Result;
+            return respGetObjV2.Result is bool isVersionOk && isVersionOk;
         }
 
         public async Task<ResponseV2> PostObjV2<T>(Object model, string controller)
