@@ -57,7 +57,8 @@ namespace AppGruas.Code.Utils
             }
             catch
             {
-                // silent
+                // The log could not be posted: the message and the close still happen
+                await ShowErrorAsyncV2(message, canContinue);
             }            
         }
 
@@ -81,12 +82,13 @@ namespace AppGruas.Code.Utils
 
         public static string DeleteSubstringFromTo(string original, string firstTag, string secondTag)
         { 
-            var regex = new System.Text.RegularExpressions.Regex($"{firstTag}(.*?){secondTag}", 
+            var regex = new System.Text.RegularExpressions.Regex($"{System.Text.RegularExpressions.Regex.Escape(firstTag)}(.*?){System.Text.RegularExpressions.Regex.Escape(secondTag)}", 
                 System.Text.RegularExpressions.RegexOptions.RightToLeft);
             
+            // Right to left, so removing a match leaves the positions of the ones still to come
             foreach (System.Text.RegularExpressions.Match match in regex.Matches(original))
             {
-                original = original.Replace(match.Groups[1].Value, string.Empty);  
+                original = original.Remove(match.Groups[1].Index, match.Groups[1].Length);  
             }   
 
             return original.Replace($"{firstTag}{secondTag}", string.Empty);
