@@ -294,7 +294,7 @@ namespace AppGruas.Code.Utils.S3
         /// <summary>
         /// Create a new folder in Amazon S3
         /// </summary>
-        public static ResponseV2 CreateFolder(string folderName)
+        public static async Task<ResponseV2> CreateFolder(string folderName)
         {
             ResponseV2 response = new ResponseV2();
             
@@ -315,7 +315,9 @@ namespace AppGruas.Code.Utils.S3
                 };
 
                 // Put request.
-                clientS3.PutObjectAsync(request);
+                await clientS3.PutObjectAsync(request);
+
+                response.IsSuccess = true;
             }
             catch (AmazonS3Exception ex)
             {
@@ -354,7 +356,7 @@ namespace AppGruas.Code.Utils.S3
                         // Get Files in S3
                         ListObjectsResponse listResponse = await clientS3.ListObjectsAsync(listRequest);
 
-                        if (listResponse.S3Objects.Count == 0)
+                        if (listResponse.S3Objects == null || listResponse.S3Objects.Count == 0)
                         {
                             listFoldersToCreate.Add(folderToCheck);
                         }
@@ -376,7 +378,11 @@ namespace AppGruas.Code.Utils.S3
 
                 foreach (var folderToCreate in listFoldersToCreate)
                 {
-                    CreateFolder(folderToCreate);
+                    var responseCreateFolder = await CreateFolder(folderToCreate);
+                    if (!responseCreateFolder.IsSuccess)
+                    {
+                        return responseCreateFolder;
+                    }
                 }
 
                 response.IsSuccess = true;
@@ -463,7 +469,7 @@ namespace AppGruas.Code.Utils.S3
             // Get Files in S3
             ListObjectsResponse listResponse = await clientS3.ListObjectsAsync(listRequest);
 
-            return listResponse.S3Objects.Count;
+            return listResponse.S3Objects?.Count ?? 0;
         }
 
         public static List<string> PathS3ToListFolders(string pathS3, bool reverse)
