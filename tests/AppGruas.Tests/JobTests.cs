@@ -57,6 +57,7 @@ public class JobTests
             Assert.Contains("Switch on", phone.Screen);
             home = phone.Home;
         }
+        Assert.DoesNotContain("password", File.ReadAllText(Path.Combine(home, ".local", "share", "com.example.appgruas", "preferences.json")));
 
         using var again = new Phone(home);
         Assert.Contains("Intentando Autologin", again.Screen);

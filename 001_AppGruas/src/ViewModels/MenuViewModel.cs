@@ -124,17 +124,18 @@ namespace AppGruas.ViewModels
             set
             {
                 SetValue(ref this.isToggledPreferences, value);
+                Preferences.Set("password", null); // the code is kept in SecureStorage, never in plain preferences
                 if (isToggledPreferences)
                 {
                     Preferences.Set("user", App.BRIDGE_LOGIN.loginResponse.UsuarioV2.Username.ToUpper());
-                    Preferences.Set("password", App.BRIDGE_LOGIN.loginResponse.UsuarioV2.Codigo_usuario.ToUpper());
+                    _ = SecureStorage.SetAsync("password", App.BRIDGE_LOGIN.loginResponse.UsuarioV2.Codigo_usuario.ToUpper());
                     Preferences.Set("remember", "S");
                     SwitchColorPreferences_Bind = "#7ac585";
                 }
                 else
                 {
                     Preferences.Set("user", string.Empty);
-                    Preferences.Set("password", string.Empty);
+                    SecureStorage.Remove("password");
                     Preferences.Set("remember", string.Empty);
                     SwitchColorPreferences_Bind = "#d9d9d9";
                 }

@@ -101,7 +101,7 @@ namespace AppGruas.Code.Bridges
             try
             {
                 string user = Preferences.Get("user", string.Empty);
-                string password = Preferences.Get("password", string.Empty);
+                string password = await SecureStorage.GetAsync("password");
                 if (!string.IsNullOrEmpty(user) && !string.IsNullOrEmpty(password))
                 {
                     resp = await LoginFromPreferences(user, password);
