@@ -95,6 +95,28 @@ public class RuleTests
     }
 
     [Fact]
+    public async Task A_procedure_that_fails_to_download_can_be_tapped_again()
+    {
+        string name = $"Prueba_{Guid.NewGuid():N}.pdf";
+        string url = $"{Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3")}/app-storage-example/desa/comun/procedimientos/grua/{name}";
+        using var s3 = new HttpClient();
+        (await s3.PutAsync(url, new ByteArrayContent(new byte[] { 0x25, 0x50, 0x44, 0x46 }))).EnsureSuccessStatusCode();
+        using var api = new Api();
+        using var phone = Phone.LoggedIn(api).Tap("PROCEDIMIENTOS");
+        (await s3.DeleteAsync(url)).EnsureSuccessStatusCode();
+
+        phone.Tap(name);
+        Assert.Contains("Error al descargar el procedimiento", phone.Screen);
+        phone.Answer("Aceptar");
+        Assert.Contains("~ loading hidden", phone.Screen);
+
+        (await s3.PutAsync(url, new ByteArrayContent(new byte[] { 0x25, 0x50, 0x44, 0x46 }))).EnsureSuccessStatusCode();
+        phone.Tap(name);
+        Assert.Contains("--- Volver ---", phone.Screen);
+        await s3.DeleteAsync(url);
+    }
+
+    [Fact]
     public void An_empty_signature_pad_is_refused()
     {
         using var api = new Api();

@@ -72,8 +72,10 @@ namespace AppGruas.Models.Items
                     {
                         // Logger
                         await MyUtil.SaveLogAsyncV2($"{MethodBase.GetCurrentMethod().DeclaringType.FullName} -> {MethodBase.GetCurrentMethod().Name}\nMessage: {response.Message}", "Error al descargar el procedimiento", true);
-                        // Returns without re-enabling the list or hiding the loader; the log call
-                        // receives true here.
+                        // The app goes on (the log call receives true), so the list and the
+                        // loader are restored for another try.
+                        GlobalViewModel.GetInstance().ProcedimientosVM.EnableListView();
+                        UserDialogs.Instance.HideLoading();
                         return;
                     }
                 }
