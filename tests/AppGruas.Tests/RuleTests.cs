@@ -117,6 +117,17 @@ public class RuleTests
     }
 
     [Fact]
+    public void A_new_breakdown_is_stored_for_a_vehicle_with_no_km_reading_yet()
+    {
+        using var api = new Api(seed => seed["km-registros"] = new JsonArray());
+        using var phone = Phone.LoggedIn(api).Tap("AVERÍAS").Tap("NUEVA AVERÍA").Tap("CONFIRMAR");
+
+        phone.Type("Kilómetros", "120500").Pick("Tipo de Avería", 1).Type("Descripción", "pierde aceite").Tap("GUARDAR");
+
+        Assert.Contains("La nueva avería ha sido registrada correctamente", phone.Screen);
+    }
+
+    [Fact]
     public void An_empty_signature_pad_is_refused()
     {
         using var api = new Api();

@@ -81,8 +81,8 @@ namespace AppGruas.ViewModels
             CategoriaSelectedIndex_Bind = -1;
             if (App.COMMON_KM_REGISTRO != null)
             {
-                // Only shown when a previous reading exists; the save path reads
-                // COMMON_KM_REGISTRO.Kms without this null check.
+                // Only shown when a previous reading exists; without one the save path checks
+                // no minimum and no maximum.
                 KilometrosMinimoText_Bind = "(Mínimo " + App.COMMON_KM_REGISTRO.Kms.ToString("N0") + " Kms.)";
             }
             EnableButtons_Method();
@@ -176,7 +176,7 @@ namespace AppGruas.ViewModels
                 }
                 // The reading may equal the last recorded value but never be lower. For example,
                 // with a last reading of 120000, 119999 is refused.
-                if (Convert.ToInt32(KilometrosEntrada_Bind) < App.COMMON_KM_REGISTRO.Kms)
+                if (App.COMMON_KM_REGISTRO != null && Convert.ToInt32(KilometrosEntrada_Bind) < App.COMMON_KM_REGISTRO.Kms)
                 {
                     await UserDialogs.Instance.AlertAsync("El valor de Kilómetros de entrada no puede ser inferior a " + App.COMMON_KM_REGISTRO.Kms.ToString("N0") + " Kms.", "Aviso", "Aceptar");
                     return;
@@ -184,7 +184,7 @@ namespace AppGruas.ViewModels
                 int kmEntrada = Convert.ToInt32(KilometrosEntrada_Bind);
                 // Caps the jump from the last reading. With a last reading of 120000, 130000
                 // passes and 130001 is refused.
-                if(kmEntrada - App.COMMON_KM_REGISTRO.Kms > 10000)
+                if(App.COMMON_KM_REGISTRO != null && kmEntrada - App.COMMON_KM_REGISTRO.Kms > 10000)
                 {
                     await UserDialogs.Instance.AlertAsync("Operación no permitida por exceso de kilometraje. Contacte con el Administrador", "Aviso", "Aceptar");
                     return;
