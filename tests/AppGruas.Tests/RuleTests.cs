@@ -128,6 +128,39 @@ public class RuleTests
     }
 
     [Fact]
+    public void A_video_check_with_a_video_missing_in_s3_can_be_sent_again()
+    {
+        // Sent back for review (Paso 4): video 1 was approved, so it is not sent again, but S3 lacks it.
+        using var api = new Api(seed =>
+        {
+            JsonNode check = seed["video-checks"]![0]!;
+            check["Id"] = 2;
+            check["Paso"] = 4;
+            check["Fecha_inicio"] = DateTime.Now.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            check["Ok01"] = 1;
+            foreach (string ok in new[] { "Ok02", "Ok03", "Ok04", "Ok05", "Ok06" })
+                check[ok] = 2;
+        });
+        string home = Directory.CreateTempSubdirectory("appgruas-").FullName;
+        Directory.CreateDirectory(Path.Combine(home, "Documents", "video-check"));
+        File.WriteAllBytes(Path.Combine(home, "Documents", "video-check", "video_01.mp4"), new byte[] { 1 });
+        using var phone = new Phone(home).PointAt(api).LogIn("gruista", "1111").Tap("VIDEO REVISIÓN");
+        foreach (string video in new[] { "NIVELES", "EXTERIOR", "INTERIOR", "HERRAMIENTAS", "CABESTRANTE" })
+        {
+            File.WriteAllBytes(Path.Combine(home, video + ".mp4"), new byte[] { 2 });
+            phone.Tap(video).Reply(Path.Combine(home, video + ".mp4"));
+        }
+
+        phone.Tap("SOLICITAR APROBACIÓN").Answer("Sí").Answer("Aceptar");
+        Assert.Contains("No se han podido subir todos los vídeos", phone.Screen);
+        phone.Answer("Aceptar");
+
+        Assert.Contains("~ loading hidden", phone.Screen);
+        Assert.Contains("Button SOLICITAR APROBACIÓN", phone.Screen);
+        Assert.Contains("Button REVISIÓN NIVELES\n", phone.Screen);
+    }
+
+    [Fact]
     public void An_empty_signature_pad_is_refused()
     {
         using var api = new Api();

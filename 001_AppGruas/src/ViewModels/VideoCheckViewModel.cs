@@ -429,8 +429,7 @@ namespace AppGruas.ViewModels
                     {
                         File.Delete(completePath);
                     }
-                    Stream recordedVideoStream = recordedVideo.GetStream();
-
+                    using (Stream recordedVideoStream = recordedVideo.GetStream())
                     if (recordedVideoStream != null)
                     {
                         await gallery.SaveVideoStreamToDisk(recordedVideoStream, videoName);
@@ -457,8 +456,8 @@ namespace AppGruas.ViewModels
             try
             {
                 // The buttons are disabled first so a second tap cannot start a parallel
-                // submission. They are enabled again only on the "No" path; after an early return
-                // or an exception they stay disabled.
+                // submission. They are enabled again on the "No" path and when the count check in
+                // S3 fails; after another early return or an exception they stay disabled.
                 DisableButtons();
 
                 if (await UserDialogs.Instance.ConfirmAsync("Se va a proceder al envío de los vídeos para su aprobación." +
@@ -737,6 +736,8 @@ namespace AppGruas.ViewModels
                     if (await OperationsS3.ListFiles(s3Path) < TotalVideos)
                     {
                         await MyUtil.SaveLogAsyncV2(MethodBase.GetCurrentMethod().DeclaringType.FullName + " -> " + MethodBase.GetCurrentMethod().Name, "Error. No se han podido subir todos los vídeos", true);
+                        EnableButtons();
+                        RefreshVideoStatus();
                         return;
                     }
                     // The end date is written with the invariant culture, as the start date is
@@ -771,9 +772,12 @@ namespace AppGruas.ViewModels
             {
                 await MyUtil.SaveLogAsyncV2(MethodBase.GetCurrentMethod().DeclaringType.FullName + " -> " + MethodBase.GetCurrentMethod().Name + "\nExcepcion: " + ex.Message, "Error al finalizar la Video Revisión", true);
             }
-            // Runs on every path, including early returns and exceptions, so the loading overlay
-            // never stays on screen.
-            UserDialogs.Instance.HideLoading();
+            finally
+            {
+                // Runs on every path, including early returns and exceptions, so the loading
+                // overlay never stays on screen.
+                UserDialogs.Instance.HideLoading();
+            }
         }
 
         /// <summary>
