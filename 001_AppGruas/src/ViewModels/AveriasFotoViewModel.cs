@@ -167,10 +167,11 @@ namespace AppGruas.ViewModels
                 }
                 if (this.file != null)
                 {
-                    // The image shown opens its own stream on the file, separate from the one
-                    // copied into the byte array below.
-                    imageSelected = ImageSource.FromStream(() => { return file.GetStream(); });
-                    Stream stream = file.GetStream();
+                    // The image shown opens its own stream on the file picked now (later picks
+                    // replace this.file), separate from the one copied into the byte array below.
+                    MediaFile selectedFile = this.file;
+                    imageSelected = ImageSource.FromStream(() => { return selectedFile.GetStream(); });
+                    using (Stream stream = file.GetStream())
                     if(stream != null)
                     {
                         using (var memoryStream = new MemoryStream())
