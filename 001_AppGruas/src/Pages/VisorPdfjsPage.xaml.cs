@@ -79,20 +79,14 @@ namespace AppGruas.Pages
                 using (HttpClient httpClient = new HttpClient())
                 {
                     // Leer el contenido del archivo PDF en un flujo de bytes
-                    Stream pdfStream = Task.Run(async () =>
-                    {
-                        // Task.Run(...).Result blocks the calling thread until the stream is
-                        // available; failures surface as AggregateException caught below.
-                        return await httpClient.GetStreamAsync(url);
-                    }).Result;
+                    // Awaited, so the UI thread is free while the file downloads; failures are
+                    // caught below.
+                    Stream pdfStream = await httpClient.GetStreamAsync(url);
 
                     // PDFJS
-                    fileInPath = Task.Run(async () =>
-                    {
-                        // The stream must be consumed before the HttpClient is disposed at the end
-                        // of this using block.
-                        return await bridge.SavePdfStreamToDisk(pdfStream, fileName + ".pdf");
-                    }).Result;
+                    // The stream must be consumed before the HttpClient is disposed at the end
+                    // of this using block.
+                    fileInPath = await bridge.SavePdfStreamToDisk(pdfStream, fileName + ".pdf");
                 }
 
                 // Comprobar
