@@ -1,5 +1,3 @@
-using AppGruas.Pages;
-using AppGruas.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
