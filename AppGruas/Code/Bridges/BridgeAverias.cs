@@ -113,7 +113,7 @@ namespace AppGruas.Code.Bridges
                 request.Averia.Id_veh = id_veh;
                 request.OrderBy = "ID DESC";
                 // Both bounds are the same device-local day, so only today's entries match. The
-                // '/' in the format is replaced by the current culture's date separator.
+                // invariant culture keeps the '/' whatever the device's culture.
                 request.Fecha_entrada1 = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 request.Fecha_entrada2 = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
