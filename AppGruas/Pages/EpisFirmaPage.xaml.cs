@@ -35,10 +35,9 @@ namespace AppGruas.Pages
                 butFirmaGuardar.IsEnabled = false;
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading("Guardando...");
                 Stream stream = await PadView.GetImageStreamAsync(SignaturePad.Forms.SignatureImageFormat.Jpeg, Color.Black, Color.White, true, true);
-                MemoryStream memorayStream = new MemoryStream();
-                stream.CopyTo(memorayStream);
-                Byte[] bytes = memorayStream.ToArray();
-                App.BRIDGE_EPIS.EpiEntrega.Firma = bytes;
+                MemoryStream memoryStream = new MemoryStream();
+                stream.CopyTo(memoryStream);
+                App.BRIDGE_EPIS.EpiEntrega.Firma = memoryStream.ToArray();
                 // The date is stored as text with zero-padded day and month, without a time part.
                 App.BRIDGE_EPIS.EpiEntrega.Fecha_firma = DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 App.BRIDGE_EPIS.EpiEntrega.Estado = "3";

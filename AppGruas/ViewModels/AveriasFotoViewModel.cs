@@ -145,8 +145,7 @@ namespace AppGruas.ViewModels
                     };
                     // The picker may return null when the driver backs out. In that case file is
                     // null and the slot is left as it was.
-                    var selectedImageFile = await CrossMedia.Current.PickPhotoAsync(mediaOptions);
-                    this.file = selectedImageFile;
+                    this.file = await CrossMedia.Current.PickPhotoAsync(mediaOptions);
                 }
                 if (source.Equals("Cámara"))
                 {
@@ -162,8 +161,7 @@ namespace AppGruas.ViewModels
                         CompressionQuality = 35,
                         SaveToAlbum = false
                     };
-                    var selectedImageFile = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
-                    this.file = selectedImageFile;
+                    this.file = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
                 }
                 if (this.file != null)
                 {

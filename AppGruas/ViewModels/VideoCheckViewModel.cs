@@ -535,7 +535,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility1 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility1 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request1 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -548,7 +548,7 @@ namespace AppGruas.ViewModels
                         
                         // Uploads run in sequence; if one throws, the later videos are not sent
                         // and the catch logs the error.
-                        await trfUltility1.UploadAsync(request1);
+                        await trfUtility1.UploadAsync(request1);
                     }
                     #endregion
 
@@ -569,7 +569,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility2 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility2 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request2 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -580,7 +580,7 @@ namespace AppGruas.ViewModels
                         };
                         request2.UploadProgressEvent += new EventHandler<UploadProgressArgs>(DisplayProgress);
 
-                        await trfUltility2.UploadAsync(request2);
+                        await trfUtility2.UploadAsync(request2);
                     }
                     #endregion
 
@@ -601,7 +601,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility3 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility3 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request3 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -612,7 +612,7 @@ namespace AppGruas.ViewModels
                         };
                         request3.UploadProgressEvent += new EventHandler<UploadProgressArgs>(DisplayProgress);
                         
-                        await trfUltility3.UploadAsync(request3);
+                        await trfUtility3.UploadAsync(request3);
                     }
                     #endregion
 
@@ -633,7 +633,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility4 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility4 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request4 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -644,7 +644,7 @@ namespace AppGruas.ViewModels
                         };
                         request4.UploadProgressEvent += new EventHandler<UploadProgressArgs>(DisplayProgress);
 
-                        await trfUltility4.UploadAsync(request4);
+                        await trfUtility4.UploadAsync(request4);
                     }
                     #endregion
 
@@ -665,7 +665,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility5 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility5 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request5 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -676,7 +676,7 @@ namespace AppGruas.ViewModels
                         };
                         request5.UploadProgressEvent += new EventHandler<UploadProgressArgs>(DisplayProgress);
 
-                        await trfUltility5.UploadAsync(request5);
+                        await trfUtility5.UploadAsync(request5);
                     }
                     #endregion
 
@@ -703,7 +703,7 @@ namespace AppGruas.ViewModels
                         MyUtil.FormatToZero(App.BRIDGE_VIDEO_CHECK.VideoCheck.Id.ToString(), 8) + "/" +
                         videoFileName;
 
-                        TransferUtility trfUltility6 = new TransferUtility(OperationsS3.clientS3);
+                        TransferUtility trfUtility6 = new TransferUtility(OperationsS3.clientS3);
                         TransferUtilityUploadRequest request6 = new TransferUtilityUploadRequest
                         {
                             BucketName = OperationsS3.bucketName,
@@ -714,7 +714,7 @@ namespace AppGruas.ViewModels
                         };
                         request6.UploadProgressEvent += new EventHandler<UploadProgressArgs>(DisplayProgress);
 
-                        await trfUltility6.UploadAsync(request6);
+                        await trfUtility6.UploadAsync(request6);
 
                         TotalVideos++;
                     }

@@ -148,25 +148,21 @@ namespace AppGruas.Code.Bridges
                 if (IsNecesaryToSign)
                 {
                     var lstCandidatosTmp = new List<LegalesRiesgoFirmaV2>();
-                    LegalesRiesgoFirmaV2 sign1 = null, sign2 = null, sign3 = null;
                     // Roles are checked in a fixed order; OrderBy is stable, so on equal text
                     // numbers the earlier role wins.
                     if (App.BRIDGE_LOGIN.IsRolConductorGrua())
                     {
-                        sign1 = await GetLastSignByRol("-CGR-");
-                        lstCandidatosTmp.Add(sign1);
+                        lstCandidatosTmp.Add(await GetLastSignByRol("-CGR-"));
                     }
 
                     if (App.BRIDGE_LOGIN.IsRolConductorCocheTaller())
                     {
-                        sign2 = await GetLastSignByRol("-CCT-");
-                        lstCandidatosTmp.Add(sign2);
+                        lstCandidatosTmp.Add(await GetLastSignByRol("-CCT-"));
                     }
 
                     if (App.BRIDGE_LOGIN.IsRolMecanico())
                     {
-                        sign3 = await GetLastSignByRol("-MEC-");
-                        lstCandidatosTmp.Add(sign3);
+                        lstCandidatosTmp.Add(await GetLastSignByRol("-MEC-"));
                     }
 
                     // Throws if the user has none of the three roles, because lstCandidatos would

@@ -81,7 +81,7 @@ namespace AppGruas.Code.Bridges
                         DeleteLocalVideos();
                         return resp;
                     }
-                    VideoCheck = (VideoCheckVehiculo)response.Result;
+                    VideoCheck = resp;
 
                     IsNecesary = (VideoCheck.Paso != 3);
 
